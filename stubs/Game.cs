@@ -146,7 +146,6 @@ public class Heightmap
     [Flags]
     public enum Biome
     {
-        None = 0,
         Meadows = 1,
         BlackForest = 2,
         Mountain = 4,
