@@ -209,7 +209,8 @@ public class Location : MonoBehaviour
     /// </summary>
     public static Location GetZoneLocation(Vector3 point)
     {
-        return GameObject.Live<Location>().FirstOrDefault(l => ZoneSystem.GetZone(l.transform.position).Equals(ZoneSystem.GetZone(point)));
+        (int x, int y) zone = ZoneSystem.GetZone(point);
+        return GameObject.Live<Location>().FirstOrDefault(l => ZoneSystem.GetZone(l.transform.position).Equals(zone));
     }
 
     /// <summary>

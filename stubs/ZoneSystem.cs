@@ -111,7 +111,8 @@ public class ZoneSystem : MonoBehaviour
     public IEnumerator GenerateLocationsTimeSliced(ZoneLocation location, Stopwatch timeSliceStopwatch, ZPackage iterationsPkg)
     {
         System.Random random = new System.Random(location.m_prefabName.Length);
-        for (int tries = 0; tries < 20000 && CountNrOfLocation(location) < location.m_quantity; tries++)
+        int count = CountNrOfLocation(location);
+        for (int tries = 0; tries < 20000 && count < location.m_quantity; tries++)
         {
             double angle = random.NextDouble() * 2.0 * Math.PI;
             double distance = location.m_minDistance + random.NextDouble() * (location.m_maxDistance - location.m_minDistance);
@@ -134,6 +135,7 @@ public class ZoneSystem : MonoBehaviour
                 continue;
             }
             RegisterLocation(location, point, false);
+            count++;
             yield return null;
         }
     }
