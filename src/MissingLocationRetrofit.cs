@@ -34,8 +34,8 @@ namespace MonsterLabZ
         /// </summary>
         static bool _queued;
         /// <summary>
-        /// True only while the placement coroutine runs for generated zones. While it is set, every
-        /// IsZoneGenerated call reports false, so it must be cleared in a finally block.
+        /// True only while a step of the placement coroutine runs for generated zones. While it is
+        /// set, every IsZoneGenerated call reports false, so it must be cleared in a finally block.
         /// </summary>
         static bool _ignoreGeneratedSkip;
 
@@ -155,21 +155,29 @@ namespace MonsterLabZ
                 int spawned = 0;
                 if (!anywhere)
                 {
-                    // When generated zones are allowed, the generated check is turned off only for
-                    // the duration of this placement coroutine.
-                    _ignoreGeneratedSkip = includeGenerated;
-                    try
+                    // When generated zones are allowed, the generated check is turned off only while
+                    // a step of this placement routine runs, not across the frames it waits, so
+                    // the game's own zone streaming meanwhile still sees which zones are generated.
+                    Stopwatch sw = new Stopwatch();
+                    ZPackage pkg = new ZPackage();
+                    if (sliced.Invoke(zs, new object[] { loc, sw, pkg }) is IEnumerator routine)
                     {
-                        Stopwatch sw = new Stopwatch();
-                        ZPackage pkg = new ZPackage();
-                        if (sliced.Invoke(zs, new object[] { loc, sw, pkg }) is IEnumerator routine)
+                        while (true)
                         {
-                            yield return zs.StartCoroutine(routine);
+                            _ignoreGeneratedSkip = includeGenerated;
+                            try
+                            {
+                                if (!routine.MoveNext())
+                                {
+                                    break;
+                                }
+                            }
+                            finally
+                            {
+                                _ignoreGeneratedSkip = false;
+                            }
+                            yield return routine.Current;
                         }
-                    }
-                    finally
-                    {
-                        _ignoreGeneratedSkip = false;
                     }
                     // Slots registered in zones that are already generated are never built by zone
                     // generation, so they are spawned here directly.

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using MonsterLabZ.Example;
 using UnityEngine;
 using Xunit;
@@ -73,6 +75,23 @@ namespace MonsterLabZ.Tests
                 Assert.Contains("Mystical_Well0: 2/2 placed, spawned", log);
                 Assert.All(Sites(zs, "Mystical_Well0"), s => Assert.Contains(ZoneSystem.GetZone(s.m_position), zs.m_generatedZones));
                 Assert.Contains(Sites(zs, "Mystical_Well0"), s => s.m_placed && Location.GetZoneLocation(s.m_position) != null);
+            });
+        }
+
+        [Fact]
+        public void Between_the_frames_of_placement_in_generated_zones_the_game_still_sees_them_generated()
+        {
+            With(ref HeroicAltarConfiguration.ForcePlaceAnywhere, false, () =>
+            {
+                ZoneSystem zs = Program.World(true);
+                IEnumerator run = (IEnumerator)typeof(MissingLocationRetrofit).GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+                int frames = 0;
+                for (; run.MoveNext(); frames++)
+                {
+                    Assert.True(zs.IsZoneGenerated((0, 0)));
+                }
+                Assert.True(frames > 1);
             });
         }
 
