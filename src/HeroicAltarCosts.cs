@@ -101,7 +101,8 @@ namespace MonsterLabZ
         }
 
         /// <summary>
-        /// Every prefab name is tried with every item name: 3 x 2 gives 6 attempts. Only the first
+        /// Every prefab name is tried with the item names in turn until one exists: 3 x 2 gives up to
+        /// 6 attempts, and the plain stone wins over the ML_ variant, as on live bowls. Only the first
         /// pair warns when no bowl is found, so fallback names that do not match stay silent.
         /// </summary>
         private static void ApplySurtrDeposit(int amount)
@@ -113,6 +114,10 @@ namespace MonsterLabZ
                 for (int j = 0; j < items.Length; j++)
                 {
                     SetAltar(prefabs[i], items[j], amount, i == 0 && j == 0);
+                    if (GetItem(items[j]) != null)
+                    {
+                        break;
+                    }
                 }
             }
         }
@@ -133,7 +138,7 @@ namespace MonsterLabZ
             {
                 if (warnIfMissingBowl)
                 {
-                    BepInEx.Logging.Logger.CreateLogSource("MonsterLabZ").LogWarning(
+                    HeroicAltarPlugin.LogSource.LogWarning(
                         "Heroic altar costs: no OfferingBowl on " + altarPrefab);
                 }
                 return;

@@ -13,6 +13,10 @@ namespace MonsterLabZ
         private const string MlzUnmodifiedGuid = "MonsterLabZ";
 
         internal static HeroicAltarPlugin Instance;
+        /// <summary>
+        /// The one log source that every part writes to, made once so sources do not pile up.
+        /// </summary>
+        internal static readonly BepInEx.Logging.ManualLogSource LogSource = BepInEx.Logging.Logger.CreateLogSource("MonsterLabZ");
 
         /// <summary>
         /// Configuration must bind before the patches register, because the patches read the static

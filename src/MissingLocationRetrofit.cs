@@ -44,7 +44,7 @@ namespace MonsterLabZ
             MethodInfo load = AccessTools.Method(typeof(ZoneSystem), "Load");
             if (load == null)
             {
-                BepInEx.Logging.Logger.CreateLogSource("MonsterLabZ").LogWarning("MissingLocationRetrofit: ZoneSystem.Load not found.");
+                HeroicAltarPlugin.LogSource.LogWarning("MissingLocationRetrofit: ZoneSystem.Load not found.");
                 return;
             }
             harmony.Patch(load, postfix: new HarmonyMethod(typeof(MissingLocationRetrofit), nameof(AfterLoad)));
@@ -847,7 +847,7 @@ namespace MonsterLabZ
 
         static void Log(string msg)
         {
-            BepInEx.Logging.Logger.CreateLogSource("MonsterLabZ").LogInfo(msg);
+            HeroicAltarPlugin.LogSource.LogInfo(msg);
         }
 
     }
