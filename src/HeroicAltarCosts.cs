@@ -68,7 +68,7 @@ namespace MonsterLabZ
                 name = Localization.instance.Localize(name);
             }
 
-            string summons = SummonLabel(bossPrefabName(__instance));
+            string summons = SummonLabel(BossPrefabName(__instance));
             string line = "";
 
             if (!string.IsNullOrEmpty(summons))
@@ -194,7 +194,7 @@ namespace MonsterLabZ
             return false;
         }
 
-        private static string bossPrefabName(OfferingBowl bowl)
+        private static string BossPrefabName(OfferingBowl bowl)
         {
             if (bowl == null || bowl.m_bossPrefab == null)
             {

@@ -181,7 +181,7 @@ namespace MonsterLabZ
                     }
                     // Slots registered in zones that are already generated are never built by zone
                     // generation, so they are spawned here directly.
-                    spawned = SpawnUnpackedInGeneratedZones(zs, name);
+                    spawned = SpawnUnplacedInGeneratedZones(zs, name);
                 }
 
                 int after = (int)countMethod.Invoke(zs, new object[] { loc });
@@ -191,7 +191,7 @@ namespace MonsterLabZ
                 {
                     stolen = StealSlots(zs, loc, loc.m_quantity - after, anywhere);
                     after = (int)countMethod.Invoke(zs, new object[] { loc });
-                    spawned += SpawnUnpackedInGeneratedZones(zs, name);
+                    spawned += SpawnUnplacedInGeneratedZones(zs, name);
                 }
                 log.Add(name + ": " + after + "/" + loc.m_quantity + (after > have ? " placed" : " still missing") +
                         (stolen > 0 ? ", stole " + stolen + " unused/occupied zone slots" : "") +
@@ -206,7 +206,7 @@ namespace MonsterLabZ
         /// marks it placed. Land sites on water and sites too close to another land site are left
         /// unplaced. Returns how many were spawned.
         /// </summary>
-        static int SpawnUnpackedInGeneratedZones(ZoneSystem zs, string prefabName)
+        static int SpawnUnplacedInGeneratedZones(ZoneSystem zs, string prefabName)
         {
             MethodInfo spawnLoc = AccessTools.Method(typeof(ZoneSystem), "SpawnLocation");
             MethodInfo getZone = AccessTools.Method(typeof(ZoneSystem), "GetZone", new[] { typeof(Vector3) });
@@ -387,7 +387,7 @@ namespace MonsterLabZ
             bool unplacedOnly,
             int ix,
             int iy,
-            float zone,
+            float zoneSize,
             ref int placed,
             int need)
         {
@@ -396,7 +396,7 @@ namespace MonsterLabZ
                 return;
             }
             // Takes the zone centre, e.g. ix=2 gives x = 128 + 32 = 160.
-            Vector3 pos = new Vector3(ix * zone + zone * 0.5f, 0f, iy * zone + zone * 0.5f);
+            Vector3 pos = new Vector3(ix * zoneSize + zoneSize * 0.5f, 0f, iy * zoneSize + zoneSize * 0.5f);
             float mag = new Vector2(pos.x, pos.z).magnitude;
             if (mag < min || mag > max)
             {
