@@ -279,8 +279,7 @@ namespace MonsterLabZ
             // written, even if the count changes later.
             if (string.IsNullOrEmpty(bowl.m_useItemText) && item != null && item.m_itemData != null && item.m_itemData.m_shared != null)
             {
-                string name = item.m_itemData.m_shared.m_name;
-                bowl.m_useItemText = "Offer " + amount + "x " + name;
+                bowl.m_useItemText = "Offer " + amount + "x " + item.m_itemData.m_shared.m_name;
             }
         }
 

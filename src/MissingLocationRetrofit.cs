@@ -234,8 +234,7 @@ namespace MonsterLabZ
             for (int i = 0; i < keys.Count; i++)
             {
                 object key = keys[i];
-                object v = dict[key];
-                if (!(v is ZoneSystem.LocationInstance inst))
+                if (!(dict[key] is ZoneSystem.LocationInstance inst))
                 {
                     continue;
                 }
@@ -249,7 +248,7 @@ namespace MonsterLabZ
                 {
                     continue;
                 }
-                if (!((bool)isGen.Invoke(zs, new object[] { zone })))
+                if (!(bool)isGen.Invoke(zs, new object[] { zone }))
                 {
                     continue;
                 }
@@ -429,8 +428,7 @@ namespace MonsterLabZ
             // Otherwise the cell is left alone.
             if (dict.Contains(zid))
             {
-                object existingVal = dict[zid];
-                if (!(existingVal is ZoneSystem.LocationInstance existing))
+                if (!(dict[zid] is ZoneSystem.LocationInstance existing))
                 {
                     return;
                 }
@@ -708,8 +706,7 @@ namespace MonsterLabZ
             ArrayList remove = new ArrayList();
             foreach (object k in dict.Keys)
             {
-                object v = dict[k];
-                if (!(v is ZoneSystem.LocationInstance inst))
+                if (!(dict[k] is ZoneSystem.LocationInstance inst))
                 {
                     continue;
                 }
